@@ -174,13 +174,13 @@ namespace ProjectP
                 if (mp032 == 2)
                 {
                     br.BaseStream.Position = 4;
-                    // This hashes file offsets 4 to 185343 with copy bytes 4 to 7 (file offsets 8
-                    // to 11) zeroed, then writes the result at file offset 4.
+                    // This hashes file offsets 4 to 185343 with copy bytes 0 to 3 (file offsets 4
+                    // to 7, the checksum field) zeroed, then writes the result at file offset 4.
                     byte[] b1 = br.ReadBytes(185340);
-                    b1[4] = 0x00;
-                    b1[5] = 0x00;
-                    b1[6] = 0x00;
-                    b1[7] = 0x00;
+                    b1[0] = 0x00;
+                    b1[1] = 0x00;
+                    b1[2] = 0x00;
+                    b1[3] = 0x00;
                     CRC32 crc32 = new CRC32();
                     uint crc = crc32.Compute(b1);
                     bw.BaseStream.Position = 4;
