@@ -9,7 +9,7 @@ using Microsoft.Win32;
 using ProjectP;
 using Xunit;
 
-public class MainTests
+public class MainTests : IDisposable
 {
     const int Block = 185344;
     static readonly string dir = Path.Combine(Path.GetTempPath(), "projectp-tests-" + Guid.NewGuid().ToString("N"));
@@ -18,6 +18,12 @@ public class MainTests
     {
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "registry"));
+    }
+
+    public void Dispose()
+    {
+        foreach (string file in Directory.GetFiles(dir, "*.lvl"))
+            File.Delete(file);
     }
 
     static string Write(string name, int version, int count, int size)
