@@ -110,14 +110,15 @@ public class MainTests : IDisposable
         return All(patch).OfType<DataGridView>().Single();
     }
 
-    static bool PatchMenusEnabled(main m)
+    // Window, Save and Save As, which are enabled only while a patch is open.
+    static bool[] PatchMenus(main m)
     {
-        return Menu(m, "Window").Enabled && Menu(m, "File", "Save").Enabled && Menu(m, "File", "Save As").Enabled;
+        return new[] { Menu(m, "Window").Enabled, Menu(m, "File", "Save").Enabled, Menu(m, "File", "Save As").Enabled };
     }
 
-    static bool AnyPatchMenuEnabled(main m)
+    static Form VersionChoice(main m)
     {
-        return Menu(m, "Window").Enabled || Menu(m, "File", "Save").Enabled || Menu(m, "File", "Save As").Enabled;
+        return Application.OpenForms.Cast<Form>().Single(f => f is versionchoice && f.Owner == m);
     }
 
     [Fact]
@@ -127,7 +128,7 @@ public class MainTests : IDisposable
         {
             Assert.Equal(new[] { "File", "Tools", "Window", "Help" }, m.MainMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text.Replace("&", "")));
             Assert.True(m.IsMdiContainer);
-            Assert.False(AnyPatchMenuEnabled(m));
+            Assert.Equal(new[] { false, false, false }, PatchMenus(m));
             Assert.Equal(0, m.patchesopened);
             Assert.Empty(m.MdiChildren);
         }
@@ -171,7 +172,7 @@ public class MainTests : IDisposable
             Click(m, "File", "Open", v3);
             Assert.Equal(new[] { "open2.lvl", "open3.lvl" }, m.MdiChildren.Select(f => f.Text));
             Assert.Equal(2, m.patchesopened);
-            Assert.True(PatchMenusEnabled(m));
+            Assert.Equal(new[] { true, true, true }, PatchMenus(m));
             Assert.Equal("02", Grid(m.MdiChildren[0])[1, 0].Value);
             Assert.Equal(Block / 16, Grid(m.MdiChildren[0]).RowCount);
             ComboBox blocks = All(m.MdiChildren[1]).OfType<ComboBox>().Single();
@@ -197,14 +198,14 @@ public class MainTests : IDisposable
         using (main m = Start())
         {
             Click(m, "File", "New");
-            Form choice = Application.OpenForms.Cast<Form>().Single(f => f is versionchoice && f.Owner == m);
+            Form choice = VersionChoice(m);
             All(choice).OfType<Button>().Single().PerformClick();
             Assert.False(choice.Visible);
             Click(m, "File", "Save", v2);
 
             choice.Close();
             Click(m, "File", "New");
-            Assert.Same(choice, Application.OpenForms.Cast<Form>().Single(f => f is versionchoice && f.Owner == m));
+            Assert.Same(choice, VersionChoice(m));
             Assert.True(choice.Visible);
             All(choice).OfType<RadioButton>().Single(r => r.Text == "Version 3").Checked = true;
             All(choice).OfType<Button>().Single().PerformClick();
@@ -212,7 +213,7 @@ public class MainTests : IDisposable
 
             Assert.Equal(new[] { "new2.lvl", "new3.lvl" }, m.MdiChildren.Select(f => f.Text));
             Assert.Equal(2, m.patchesopened);
-            Assert.True(PatchMenusEnabled(m));
+            Assert.Equal(new[] { true, true, true }, PatchMenus(m));
         }
         byte[] expected2 = new byte[Block];
         expected2[0] = 2;
@@ -317,7 +318,7 @@ public class MainTests : IDisposable
         {
             Click(m, "File", "Open", file);
             Click(m, "File", "New");
-            Form choice = Application.OpenForms.Cast<Form>().Single(f => f is versionchoice && f.Owner == m);
+            Form choice = VersionChoice(m);
             All(choice).OfType<Button>().Single().PerformClick();
             Form[] children = m.MdiChildren;
 
@@ -340,11 +341,11 @@ public class MainTests : IDisposable
 
             children[0].Close();
             Assert.Equal(1, m.patchesopened);
-            Assert.True(PatchMenusEnabled(m));
+            Assert.Equal(new[] { true, true, true }, PatchMenus(m));
             Click(m, "Window", "Close All");
             Assert.Empty(m.MdiChildren);
             Assert.Equal(0, m.patchesopened);
-            Assert.False(AnyPatchMenuEnabled(m));
+            Assert.Equal(new[] { false, false, false }, PatchMenus(m));
         }
     }
 
