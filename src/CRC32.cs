@@ -45,8 +45,6 @@ public class CRC32
             crc = (crc >> 8) ^ table[buffer[i] ^ (crc & 0xFF)];
         }
 
-        // No final inversion is applied, so this is the bitwise complement of the common CRC-32
-        // value.
-        return crc;
+        return ~crc;
     }
 }

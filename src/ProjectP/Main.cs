@@ -126,14 +126,21 @@ namespace ProjectP
             ofd.Filter = "Patch File|*.lvl";
             if (ofd.ShowDialog() == DialogResult.OK)
             {
-                patch ndi = new patch(ofd.FileName);
-                ndi.MdiParent = this;
-                ndi.FormClosed += new FormClosedEventHandler(patch_FormClosed);
-                patchesopened++;
-                menuBarItem4.Enabled = true;
-                menuButtonItem3.Enabled = true;
-                menuButtonItem4.Enabled = true;
-                ndi.Show();
+                try
+                {
+                    patch ndi = new patch(ofd.FileName);
+                    ndi.MdiParent = this;
+                    ndi.FormClosed += new FormClosedEventHandler(patch_FormClosed);
+                    patchesopened++;
+                    menuBarItem4.Enabled = true;
+                    menuButtonItem3.Enabled = true;
+                    menuButtonItem4.Enabled = true;
+                    ndi.Show();
+                }
+                catch
+                {
+                    MessageBox.Show("Error loading patch");
+                }
             }
         }
 
@@ -168,56 +175,67 @@ namespace ProjectP
                 // both.
                 BinaryReader br = new BinaryReader(fs1);
                 BinaryWriter bw = new BinaryWriter(fs1);
-                // The first 32-bit value selects the layout: 2 is a single block, and 3 is a
-                // counted list of blocks.
-                Int32 mp032 = br.ReadInt32();
-                if (mp032 == 2)
+                try
                 {
-                    br.BaseStream.Position = 4;
-                    // This hashes file offsets 4 to 185343 with copy bytes 0 to 3 (file offsets 4
-                    // to 7, the checksum field) zeroed, then writes the result at file offset 4.
-                    byte[] b1 = br.ReadBytes(185340);
-                    b1[0] = 0x00;
-                    b1[1] = 0x00;
-                    b1[2] = 0x00;
-                    b1[3] = 0x00;
-                    CRC32 crc32 = new CRC32();
-                    uint crc = crc32.Compute(b1);
-                    bw.BaseStream.Position = 4;
-                    bw.Write(crc);
-                }
-                else if (mp032 == 3)
-                {
-                    br.BaseStream.Position = 4;
-                    // The record count sits at offset 4, and records of 185344 bytes follow from
-                    // offset 8.
-                    Int32 mapCount = br.ReadInt32();
-                    for (int i = 0; i < mapCount; i++)
+                    // The first 32-bit value selects the layout: 2 is a single block, and 3 is a
+                    // counted list of blocks.
+                    Int32 mp032 = br.ReadInt32();
+                    if (mp032 == 2)
                     {
-                        // For example, record 1 spans offsets 185352 to 370695, and its checksum
-                        // is written at 185356.
-                        br.BaseStream.Position = 8 + i * 185344;
-                        byte[] b1 = br.ReadBytes(185344);
-                        // The record's own checksum field is zeroed in the copy so the stored
-                        // value does not feed its hash.
-                        b1[4] = 0x00;
-                        b1[5] = 0x00;
-                        b1[6] = 0x00;
-                        b1[7] = 0x00;
+                        br.BaseStream.Position = 4;
+                        // This hashes file offsets 4 to 185343 with copy bytes 0 to 3 (file offsets 4
+                        // to 7, the checksum field) zeroed, then writes the result at file offset 4.
+                        byte[] b1 = br.ReadBytes(185340);
+                        b1[0] = 0x00;
+                        b1[1] = 0x00;
+                        b1[2] = 0x00;
+                        b1[3] = 0x00;
                         CRC32 crc32 = new CRC32();
                         uint crc = crc32.Compute(b1);
-                        bw.BaseStream.Position = 12 + i * 185344;
+                        bw.BaseStream.Position = 4;
                         bw.Write(crc);
                     }
+                    else if (mp032 == 3)
+                    {
+                        br.BaseStream.Position = 4;
+                        // The record count sits at offset 4, and records of 185344 bytes follow from
+                        // offset 8.
+                        Int32 mapCount = br.ReadInt32();
+                        for (int i = 0; i < mapCount; i++)
+                        {
+                            // For example, record 1 spans offsets 185352 to 370695, and its checksum
+                            // is written at 185356.
+                            br.BaseStream.Position = 8 + i * 185344;
+                            byte[] b1 = br.ReadBytes(185344);
+                            // The record's own checksum field is zeroed in the copy so the stored
+                            // value does not feed its hash.
+                            b1[4] = 0x00;
+                            b1[5] = 0x00;
+                            b1[6] = 0x00;
+                            b1[7] = 0x00;
+                            CRC32 crc32 = new CRC32();
+                            uint crc = crc32.Compute(b1);
+                            bw.BaseStream.Position = 12 + i * 185344;
+                            bw.Write(crc);
+                        }
+                    }
+                    else
+                    {
+                        MessageBox.Show("This patch type is not supported.");
+                        return;
+                    }
                 }
-                else
+                catch
                 {
-                    MessageBox.Show("This patch type is not supported.");
+                    MessageBox.Show("Error resigning patch");
                     return;
                 }
-                // Closing the reader also closes the shared file stream.
-                br.Close();
-                bw.Close();
+                finally
+                {
+                    // Closing the reader also closes the shared file stream.
+                    br.Close();
+                    bw.Close();
+                }
                 MessageBox.Show("Done!");
             }
         }
@@ -274,23 +292,31 @@ namespace ProjectP
             if (MessageBox.Show("Continue to set " + Application.ProductName + " as your default .lvl editor?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
                 RegistryKey OurKey;
-
-                //associate the extension with our ProgID
-                OurKey = Registry.ClassesRoot;
-                // This points the .lvl extension at a ProgID named after Application.ProductName,
-                // the same name the constructor reads back.
-                OurKey.CreateSubKey(".lvl").SetValue("", Application.ProductName);
-                //Create our ProgID
-                OurKey = Registry.ClassesRoot.CreateSubKey(Application.ProductName);
-                OurKey.SetValue("", "Halo Level Patch File");
-                //assign an icon
-                OurKey.CreateSubKey("DefaultIcon").SetValue("", Application.StartupPath + @"\Settings\Ico\MapIco.ico,0");
-                OurKey = OurKey.CreateSubKey("shell");
-                //Assign the open action
-                RegistryKey OurKey2 = OurKey.CreateSubKey("Open");
-                OurKey2.SetValue("", "Open");
-                //this bit tells Windows what to do when the open action is activated
-                OurKey2.CreateSubKey("Command").SetValue("", @"""" + Application.ExecutablePath + @""" ""%1""");
+                try
+                {
+                    //associate the extension with our ProgID
+                    OurKey = Registry.ClassesRoot;
+                    // This points the .lvl extension at a ProgID named after Application.ProductName,
+                    // the same name the constructor reads back.
+                    OurKey.CreateSubKey(".lvl").SetValue("", Application.ProductName);
+                    //Create our ProgID
+                    OurKey = Registry.ClassesRoot.CreateSubKey(Application.ProductName);
+                    OurKey.SetValue("", "Halo Level Patch File");
+                    //assign an icon
+                    OurKey.CreateSubKey("DefaultIcon").SetValue("", Application.StartupPath + @"\Settings\Ico\MapIco.ico,0");
+                    OurKey = OurKey.CreateSubKey("shell");
+                    //Assign the open action
+                    RegistryKey OurKey2 = OurKey.CreateSubKey("Open");
+                    OurKey2.SetValue("", "Open");
+                    //this bit tells Windows what to do when the open action is activated
+                    OurKey2.CreateSubKey("Command").SetValue("", @"""" + Application.ExecutablePath + @""" ""%1""");
+                }
+                catch
+                {
+                    // Writing the classes root needs administrator rights.
+                    MessageBox.Show(Application.ProductName + " could not be set as your default .lvl editor.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
 
                 MessageBox.Show(Application.ProductName + " is now your default .lvl editor.",Application.ProductName,MessageBoxButtons.OK,MessageBoxIcon.Asterisk);
                 this.menuButtonItem14.Enabled = false;

@@ -181,6 +181,10 @@ public class MainTests : IDisposable
             blocks.SelectedIndex = 1;
             Assert.Equal((8 + Block + 16).ToString("X8"), Grid(m.MdiChildren[1])[0, 1].Value);
             Assert.Equal("CD", Grid(m.MdiChildren[1])[2, 1].Value);
+
+            Assert.Equal("Error loading patch", Click(m, "File", "Open", Write("damaged.lvl", 3, 2, 8 + Block), "OK")[1]);
+            Assert.Equal(2, m.MdiChildren.Length);
+            Assert.Equal(2, m.patchesopened);
         }
     }
 
@@ -285,7 +289,9 @@ public class MainTests : IDisposable
             data = File.ReadAllBytes(v5);
             Assert.Equal("This patch type is not supported.", Click(m, "Tools", "Patch Resigner", v5, "OK")[1]);
             Assert.Equal(data, File.ReadAllBytes(v5));
+            Assert.Equal("Error resigning patch", Click(m, "Tools", "Patch Resigner", Write("sign3short.lvl", 3, 2, 8 + Block), "OK")[1]);
         }
+        Assert.Equal(0xCBF43926u, new CRC32().Compute(System.Text.Encoding.ASCII.GetBytes("123456789")));
     }
 
     [Fact]
