@@ -179,8 +179,8 @@ namespace ProjectP
                 {
                     // The first 32-bit value selects the layout: 2 is a single block, and 3 is a
                     // counted list of blocks.
-                    Int32 mp032 = br.ReadInt32();
-                    if (mp032 == 2)
+                    Int32 version = br.ReadInt32();
+                    if (version == 2)
                     {
                         br.BaseStream.Position = 4;
                         // This hashes file offsets 4 to 185343 with copy bytes 0 to 3 (file offsets 4
@@ -195,7 +195,7 @@ namespace ProjectP
                         bw.BaseStream.Position = 4;
                         bw.Write(crc);
                     }
-                    else if (mp032 == 3)
+                    else if (version == 3)
                     {
                         br.BaseStream.Position = 4;
                         // The record count sits at offset 4, and records of 185344 bytes follow from
