@@ -205,8 +205,8 @@ namespace ProjectP
                         {
                             // For example, record 1 spans offsets 185352 to 370695, and its checksum
                             // is written at 185356.
-                            br.BaseStream.Position = 8 + i * 185344;
-                            byte[] b1 = br.ReadBytes(185344);
+                            br.BaseStream.Position = 8 + i * patch.BlockSize;
+                            byte[] b1 = br.ReadBytes(patch.BlockSize);
                             // The record's own checksum field is zeroed in the copy so the stored
                             // value does not feed its hash.
                             b1[4] = 0x00;
@@ -215,7 +215,7 @@ namespace ProjectP
                             b1[7] = 0x00;
                             CRC32 crc32 = new CRC32();
                             uint crc = crc32.Compute(b1);
-                            bw.BaseStream.Position = 12 + i * 185344;
+                            bw.BaseStream.Position = 12 + i * patch.BlockSize;
                             bw.Write(crc);
                         }
                     }

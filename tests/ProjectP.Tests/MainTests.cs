@@ -11,7 +11,7 @@ using Xunit;
 
 public class MainTests : IDisposable
 {
-    const int Block = 185344;
+    const int Block = patch.BlockSize;
     static readonly string dir = Path.Combine(Path.GetTempPath(), "projectp-tests-" + Guid.NewGuid().ToString("N"));
 
     static MainTests()
