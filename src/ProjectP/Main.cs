@@ -57,23 +57,7 @@ namespace ProjectP
                 return;
             if (args.Length > 1)
             {
-                try
-                {
-                    patch ndi = new patch(args[1]);
-                    ndi.MdiParent = this;
-                    ndi.FormClosed += new FormClosedEventHandler(patch_FormClosed);
-                    // The count rises only after the patch has loaded, so a failed load leaves the
-                    // count and the menus unchanged.
-                    patchesopened++;
-                    menuBarItem4.Enabled = true;
-                    menuButtonItem3.Enabled = true;
-                    menuButtonItem4.Enabled = true;
-                    ndi.Show();
-                }
-                catch
-                {
-                    MessageBox.Show("Error loading patch");
-                }
+                OpenPatch(args[1]);
             }
 
             // A missing key or value yields null or the empty default, which never matches, so the
@@ -126,21 +110,31 @@ namespace ProjectP
             ofd.Filter = "Patch File|*.lvl";
             if (ofd.ShowDialog() == DialogResult.OK)
             {
-                try
-                {
-                    patch ndi = new patch(ofd.FileName);
-                    ndi.MdiParent = this;
-                    ndi.FormClosed += new FormClosedEventHandler(patch_FormClosed);
-                    patchesopened++;
-                    menuBarItem4.Enabled = true;
-                    menuButtonItem3.Enabled = true;
-                    menuButtonItem4.Enabled = true;
-                    ndi.Show();
-                }
-                catch
-                {
-                    MessageBox.Show("Error loading patch");
-                }
+                OpenPatch(ofd.FileName);
+            }
+        }
+
+        /// <summary>
+        /// Opens a patch file in its own window, or says that it could not be loaded.
+        /// </summary>
+        private void OpenPatch(string fileName)
+        {
+            try
+            {
+                patch ndi = new patch(fileName);
+                ndi.MdiParent = this;
+                ndi.FormClosed += new FormClosedEventHandler(patch_FormClosed);
+                // The count rises only after the patch has loaded, so a failed load leaves the
+                // count and the menus unchanged.
+                patchesopened++;
+                menuBarItem4.Enabled = true;
+                menuButtonItem3.Enabled = true;
+                menuButtonItem4.Enabled = true;
+                ndi.Show();
+            }
+            catch
+            {
+                MessageBox.Show("Error loading patch");
             }
         }
 
